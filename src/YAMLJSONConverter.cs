@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
@@ -92,13 +93,8 @@ namespace YANLJSONConverter
 
             IDeserializer deserializer = new DeserializerBuilder().Build();
 
-            // Strips a digit suffix after a colon, from 100 down to 0, so that ":12" is removed
-            // whole before ":1" could match and leave "2" behind. Any colon followed by digits
-            // anywhere in the text is affected, values included.
-            for (int i = 100; i >= 0; i--)
-            {
-                yaml = yaml.Replace(string.Format(":{0}", i), ":");
-            }
+            // Strips the version digits after an entry's key ("key:0 "), and leaves values alone.
+            yaml = Regex.Replace(yaml, @"^(\s*[^\s:]+):\d+(?=\s|$)", "$1:", RegexOptions.Multiline);
 
             Dictionary<object, object> pObj = null;
             try
@@ -169,12 +165,11 @@ namespace YANLJSONConverter
                 List<TranslateEntry> translateEntriesList = new List<TranslateEntry>();
                 foreach (var languagePair in language)
                 {
-                    // A null YAML value makes ToString throw here, and that throw is not caught by
-                    // any handler in this method.
+                    // A null YAML value ("key:") is written as an empty string.
                     translateEntriesList.Add(new TranslateEntry
                     {
                         Key = languagePair.Key.ToString(),
-                        Value = languagePair.Value.ToString()
+                        Value = languagePair.Value?.ToString() ?? ""
                     });
                 }
 

@@ -20,11 +20,11 @@ namespace YANLJSONConverter.Tests
         [Fact]
         public void YmlBecomesJsonWithoutVersionDigits()
         {
-            string path = Write("menu_l_russian.yml", "l_russian:\n  a:0 \"x\"\n  b:12 \"say \\\"hi\\\"\"\n");
+            string path = Write("menu_l_russian.yml", "l_russian:\n  a:0 \"at 10:30\"\n  b:12 \"say \\\"hi\\\"\"\n  c:\n");
 
             Assert.Equal(0, YAMLJSONConverter.Main(new[] { path }));
 
-            Assert.Equal("{\"LanguagePostfix\":\"l_russian\",\"TranslateEntriesList\":[{\"Key\":\"a\",\"Value\":\"x\"},{\"Key\":\"b\",\"Value\":\"say \\\"hi\\\"\"}]}",
+            Assert.Equal("{\"LanguagePostfix\":\"l_russian\",\"TranslateEntriesList\":[{\"Key\":\"a\",\"Value\":\"at 10:30\"},{\"Key\":\"b\",\"Value\":\"say \\\"hi\\\"\"},{\"Key\":\"c\",\"Value\":\"\"}]}",
                 File.ReadAllText(Path.Combine(_folder, "menu_l_russian.json")));
         }
 
