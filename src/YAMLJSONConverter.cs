@@ -57,15 +57,31 @@ namespace YANLJSONConverter
         private static int JSONToYAML()
         {
             string json = File.ReadAllText(_sourceFile);
-            TranslationFileContent translationFileContent = JsonConvert.DeserializeObject<TranslationFileContent>(json);
+            TranslationFileContent translationFileContent = null;
+            try
+            {
+                translationFileContent = JsonConvert.DeserializeObject<TranslationFileContent>(json);
+            }
+            catch (JsonException e)
+            {
+                return LogError("Не могу прочитать файл перевода " + _sourceFile + "\n" + e.Message, PARSING_ERROR);
+            }
+            // An empty document deserializes to null, and "{}" leaves the list null.
+            if (translationFileContent?.TranslateEntriesList == null)
+            {
+                return LogError("Пустой файл? А вы тот ещё затейник", PARSING_ERROR);
+            }
             Dictionary<object, object> resultedDictionary = new Dictionary<object, object>();
             Dictionary<string, string> language = new Dictionary<string, string>();
             foreach (var item in translationFileContent.TranslateEntriesList)
             {
+                // Two JSON entries with the same key stop the conversion.
+                if (language.ContainsKey(item.Key))
+                {
+                    return LogError("Ключ " + item.Key + " встречается в файле больше одного раза", PARSING_ERROR);
+                }
                 if (!string.IsNullOrEmpty(item.Value))
                 {
-                    // Add throws on a duplicate key, so two JSON entries with the same key stop
-                    // the conversion.
                     language.Add(item.Key, item.Value);
                 }
                 else

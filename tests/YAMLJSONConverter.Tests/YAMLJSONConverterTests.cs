@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -40,7 +39,8 @@ namespace YANLJSONConverter.Tests
 
             string twice = Write("twice_l_russian.json",
                 "{\"LanguagePostfix\":\"l_russian\",\"TranslateEntriesList\":[{\"Key\":\"a\",\"Value\":\"x\"},{\"Key\":\"a\",\"Value\":\"y\"}]}");
-            Assert.Throws<ArgumentException>(() => YAMLJSONConverter.Main(new[] { twice }));
+            Assert.Equal(1, YAMLJSONConverter.Main(new[] { twice }));
+            Assert.True(File.Exists(Path.Combine(_folder, "twice_l_russian.log")));
         }
 
         [Fact]
@@ -69,6 +69,8 @@ namespace YANLJSONConverter.Tests
             Assert.False(File.Exists(Path.Combine(_folder, "two_l_russian.json")));
             Assert.Equal(1, YAMLJSONConverter.Main(new[] { Write("menu_l_english.yml", "l_russian:\n  a: x\n") }));
             Assert.Equal(1, YAMLJSONConverter.Main(new[] { Write("scalar_l_russian.yml", "l_russian: text\n") }));
+            Assert.Equal(1, YAMLJSONConverter.Main(new[] { Write("broken_l_russian.json", "{") }));
+            Assert.Equal(1, YAMLJSONConverter.Main(new[] { Write("empty_l_russian.json", "") }));
         }
     }
 }
