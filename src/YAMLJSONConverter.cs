@@ -38,7 +38,7 @@ namespace YANLJSONConverter
             _sourceFile = args[0];
             if (!File.Exists(_sourceFile))
             {
-                return LogError("Такого файла не существует по указанному пути:\\n" + _sourceFile, BAD_ARGUMENTS);
+                return LogError("Такого файла не существует по указанному пути:\n" + _sourceFile, BAD_ARGUMENTS);
             }
 
             _directoryPath = Path.GetDirectoryName(_sourceFile);
@@ -50,7 +50,7 @@ namespace YANLJSONConverter
                 case ".json":
                     return JSONToYAML();
                 default:
-                    return LogError("Принимаются только файлы с расширениями json или yml\\n" + _sourceFile, BAD_ARGUMENTS);
+                    return LogError("Принимаются только файлы с расширениями json или yml\n" + _sourceFile, BAD_ARGUMENTS);
             }
         }
 
@@ -104,8 +104,7 @@ namespace YANLJSONConverter
 
         private static int YAMLToJSON()
         {
-            // The reader is never disposed, so the file handle stays open until the process exits.
-            string yaml = File.OpenText(_sourceFile).ReadToEnd();
+            string yaml = File.ReadAllText(_sourceFile);
 
             IDeserializer deserializer = new DeserializerBuilder().Build();
 
@@ -157,9 +156,8 @@ namespace YANLJSONConverter
             {
                 string languagePostfix = keyPair.Key.ToString();
                 // The check is a suffix match, so a file named "menu_l_russian" passes for the key
-                // "l_russian". Calling GetFileNameWithoutExtension again on a name without
-                // extension also strips any further dotted part.
-                if (!Path.GetFileNameWithoutExtension(_fileName).EndsWith(languagePostfix))
+                // "l_russian".
+                if (!_fileName.EndsWith(languagePostfix))
                 {
                     return LogError("Постфикс имени файла не совпадает с первой строкой в файле. Вы точно 'l_russian'?", PARSING_ERROR);
                 }
