@@ -111,10 +111,10 @@ namespace YANLJSONConverter
             // Strips the version digits after an entry's key ("key:0 "), and leaves values alone.
             yaml = Regex.Replace(yaml, @"^(\s*[^\s:]+):\d+(?=\s|$)", "$1:", RegexOptions.Multiline);
 
-            Dictionary<object, object> pObj = null;
+            Dictionary<object, object> yamlRoot = null;
             try
             {
-                pObj = deserializer.Deserialize<Dictionary<object, object>>(yaml);
+                yamlRoot = deserializer.Deserialize<Dictionary<object, object>>(yaml);
             }
             catch (YamlException e)
             {
@@ -140,19 +140,19 @@ namespace YANLJSONConverter
             }
             
             // An empty document deserializes to null rather than throwing.
-            if (pObj == null)
+            if (yamlRoot == null)
             {
                 return LogError("Пустой файл? А вы тот ещё затейник", PARSING_ERROR);
             }
 
             // Exactly one top-level key is required, because that key becomes the language postfix
             // and the loop below writes the JSON file once.
-            if (pObj.Keys.Count != 1)
+            if (yamlRoot.Keys.Count != 1)
             {
                 return LogError("У вас слишком много или недостаточно ключей. Проверьте пробелы перед строками", PARSING_ERROR);
             }
 
-            foreach (var keyPair in pObj)
+            foreach (var keyPair in yamlRoot)
             {
                 string languagePostfix = keyPair.Key.ToString();
                 // The check is a suffix match, so a file named "menu_l_russian" passes for the key
